@@ -20,7 +20,7 @@ public class GarbagePatch : MonoBehaviour {
 	{
 		// can't access nested assets from the inspector so, ugly alternative for now.
 		Transform chunk;
-		chunk = Instantiate(prefab, this.transform) as Transform;
+		chunk = Instantiate(prefab, this.transform);
 		chunk.localPosition = spawnHeight*Vector3.up;
 		Rigidbody rb = chunk.GetComponent<Rigidbody>();
 		// The prefab may be set up as a frozen trigger, so physics and solid collision are

@@ -20,7 +20,7 @@ public class RigidbodyCementer : MonoBehaviour {
 
 	private void BecomeKinematic()
 	{
-		Rigidbody rb = GetComponent<Rigidbody>() as Rigidbody;
+		Rigidbody rb = GetComponent<Rigidbody>();
 		rb.isKinematic = true;
 		rb.useGravity = false;
 	}
